@@ -17,10 +17,12 @@ namespace AdShield
             Timeout = TimeSpan.FromSeconds(15)
         };
 
-        private const string BaseUrl = "https://license.example/adshield";
+        // ADSHIELD_LICENSE_URL, read on each call, points the client at another service.
+        private static string BaseUrl =>
+            Environment.GetEnvironmentVariable("ADSHIELD_LICENSE_URL") ?? "https://license.example/adshield";
         public async Task<InitResult> InitActivationAsync(string phone, string deviceHash)
         {
-            var url = "https://license.example/adshield/api/init_activation.php";
+            var url = BaseUrl + "/api/init_activation.php";
 
             var form = new FormUrlEncodedContent(new[]
             {
@@ -76,7 +78,7 @@ namespace AdShield
         }
         public async Task<CheckResult> CheckLicenseAsync(string phone, string deviceHash)
         {
-            string url = "https://license.example/adshield/api/check_license.php";
+            string url = BaseUrl + "/api/check_license.php";
 
             var form = new FormUrlEncodedContent(new[]
             {
